@@ -291,8 +291,8 @@ namespace TEST
             _uart.Write(_cmdBuffer, 0, bufEnd);
         }
 
-        static private void openValve() { _valve.Write(false); }
-        static private void closeValve() { _valve.Write(true); }
+        static private void openValve() { _valvePosition = false; _valve.Write(_valvePosition); }
+        static private void closeValve() { _valvePosition = true; _valve.Write(_valvePosition); }
 
         #endregion
 
@@ -313,6 +313,7 @@ namespace TEST
                 
                 BitDiddle.InsertValueIntoArray(data,  offset + 56, _speedIn_CPS);
                 BitDiddle.InsertValueIntoArray(data,  offset + 60, (Int32)_movement);
+                BitDiddle.InsertValueIntoArray(data,  offset + 64, _valvePosition);
             }
         }
 
