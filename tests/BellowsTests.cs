@@ -21,7 +21,7 @@ namespace Tests
         [Fact]
         public void StartUpTurnsTheMotorOffAndClosesTheValve()
         {
-            Assert.StartsWith("M0=0;UM=2;", File.ReadAllText("COM3.txt"));
+            Assert.StartsWith("MO=0;UM=2;", File.ReadAllText("COM3.txt"));
             Assert.EndsWith("\tClosed\t", Rig.BellowsAtStart);
         }
 
@@ -38,7 +38,7 @@ namespace Tests
             Assert.Equal("Extend To  Position ", Bellows.Direction);
 
             Rig.Sensor(60);
-            Sends("ST;M0=0;", Bellows.CheckPosition);
+            Sends("ST;MO=0;", Bellows.CheckPosition);
             Assert.Equal("Stopped             ", Bellows.Direction);
         }
 
@@ -78,15 +78,17 @@ namespace Tests
             Assert.ThrowsAny<Exception>(Bellows.CheckLimits);
         }
 
-        [Fact]
-        public void MaximumPositiveBuoyancyReturnsOnceTheSensorIsAtThePosition()
+        [Theory]
+        [InlineData(65)]
+        [InlineData(68)]
+        public void MaximumPositiveBuoyancyReturnsOnceTheSensorIsAtOrPastThePosition(double reached)
         {
             At(50);
             var ascent = new Thread(() => Bellows.MaximumPositiveBuoyancy(65));
             ascent.Start();
             Assert.False(ascent.Join(1500));
 
-            Rig.Sensor(65);
+            Rig.Sensor(reached);
             Assert.True(ascent.Join(5000));
             Assert.Equal("Stopped             ", Bellows.Direction);
         }

@@ -16,6 +16,8 @@ namespace Tests
             Bellows.CheckLimits();
             Bellows.MoveToPosition(60, 1, 1, 1000, false);
             Log.Write();
+            Log.Close();
+            Log.OpenForWriting();
             Bellows.MoveToPosition(40, 1, 1, 1000, false);
             Log.Write();
 

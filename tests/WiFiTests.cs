@@ -1,4 +1,7 @@
+using System.Reflection;
+using GHI.Premium.Net;
 using TEST;
+using WIFI;
 using Xunit;
 
 namespace Tests
@@ -26,6 +29,17 @@ namespace Tests
                 intruder.Say("operator_a", "Password: ");
                 Assert.Equal("Answer correctly or you will be assimilated! :-)\r\n", intruder.Say("guess"));
             }
+
+            using Operator shell = Operator.LogIn("operator_a", "<PASSWORD_1>");
+            Assert.Contains("Bellows position is", shell.Say("STATUS"));
+        }
+
+        [Fact]
+        public void ARejoinKeepsTheShellThatRuns()
+        {
+            var module = (WiFiRS9110)typeof(WiFi).GetField("_wifi", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            module.Join(new WiFiNetworkInfo(), "");
+            Thread.Sleep(500);
 
             using Operator shell = Operator.LogIn("operator_a", "<PASSWORD_1>");
             Assert.Contains("Bellows position is", shell.Say("STATUS"));

@@ -191,7 +191,7 @@ namespace TEST
                 {
                     _aPositionSensor.GetPosition(out _currentPositionIn_MM);
 
-                    if (AtDesiredPosition())
+                    if (AtDesiredPosition() || System.Math.Sign(_desiredPosition_MM - _currentPositionIn_MM) != (int)_movement)
                     {
                         Stop();
                         _force = false;
@@ -209,7 +209,7 @@ namespace TEST
                 CheckPosition();
                 Debug.Print("Emergency Ascent " + Direction + "Bellows position is " + CurrentPosition.ToString("F2"));
                 Thread.Sleep(1000);
-            } while (!AtDesiredPosition());
+            } while (_movement != Movement.None);
         }
 
         static public void UpdateMotorSpeed(double speed)
@@ -383,8 +383,8 @@ namespace TEST
             return t.ToString();
         }
 
-        readonly static private byte[] _elmoMotorOn = Encoding.UTF8.GetBytes("M0=1;");
-        readonly static private byte[] _elmoMotorOff = Encoding.UTF8.GetBytes("M0=0;");
+        readonly static private byte[] _elmoMotorOn = Encoding.UTF8.GetBytes("MO=1;");
+        readonly static private byte[] _elmoMotorOff = Encoding.UTF8.GetBytes("MO=0;");
 
         readonly static private byte[] _elmoSetUnitsMode = Encoding.UTF8.GetBytes("UM=2;"); // Set units to cnts/sec for motion
 

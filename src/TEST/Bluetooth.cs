@@ -29,10 +29,11 @@ namespace TEST
         }
         public static void Send(String sendString)
         {
+            byte[] stringBytes = System.Text.Encoding.UTF8.GetBytes(sendString);
             Array.Clear(sendBytes, 0, sendBytes.Length);
-            Array.Copy(System.Text.Encoding.UTF8.GetBytes(sendString), sendBytes, (sendString).Length);
-            numBytesToSend = Array.IndexOf(sendBytes, (byte)0); 
-            ConsolePort.Write(System.Text.Encoding.UTF8.GetBytes(sendString), 0, numBytesToSend);
+            Array.Copy(stringBytes, sendBytes, System.Math.Min(stringBytes.Length, sendBytes.Length));
+            numBytesToSend = stringBytes.Length;
+            ConsolePort.Write(stringBytes, 0, numBytesToSend);
 
         }
     }

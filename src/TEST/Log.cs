@@ -53,7 +53,7 @@ namespace TEST
 
             Debug.Print(_logFileName);
 
-            _writeHandle = new FileStream(_logFileName, FileMode.OpenOrCreate, FileAccess.Write);
+            _writeHandle = new FileStream(_logFileName, FileMode.Append, FileAccess.Write);
             
             _logState = LogState.OpenForWriting;
         }

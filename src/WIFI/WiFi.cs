@@ -78,7 +78,8 @@ namespace WIFI
         {
             NTP.Time("us.pool.ntp.org", -420);   // PDT is -7 Hours or -420 Minutes
 
-            RunServer();
+            if (!_serverStarted)
+                RunServer();
         }
 
         private static void wifi_WirelessConnectivityChanged(object sender, WiFiRS9110.WirelessConnectivityEventArgs e)
@@ -101,6 +102,8 @@ namespace WIFI
             ShellCommands.Bind(Shell);                                                                      // Add the commands
 
             Shell.Start();                                                                                  // Start the server on all available interfaces
+
+            _serverStarted = true;
         }
 
         static private void Shell_OnDisconnected(ShellCore Shell, string RemoteAddress, DateTime Time)
@@ -127,6 +130,7 @@ namespace WIFI
         #endregion
 
         private static bool _useDebug = false;
+        private static bool _serverStarted = false;
 
         static private WiFiRS9110 _wifi;
     }
