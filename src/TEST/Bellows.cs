@@ -282,7 +282,7 @@ namespace TEST
             Tools.Copy(_elmoMoveCommand, 0, ref _cmdBuffer, 0, _elmoMoveCommand.Length);
 
             int cmdStart = _elmoMoveCommand.Length + 1;
-            int cmdEnd =        cmdStart + NumberConversions.IntegerToByteArray(ref _cmdBuffer, _elmoMoveCommand.Length, speed);
+            int cmdEnd = cmdStart + NumberConversions.IntegerToByteArray(ref _cmdBuffer, _elmoMoveCommand.Length, speed);
             int bufEnd = cmdEnd - 1;
 
             Tools.Copy(_elmoSemicolonBegin, 0, ref _cmdBuffer, bufEnd, _elmoSemicolonBegin.Length);

@@ -40,7 +40,7 @@ namespace TEST
             _buffer = new byte[512];
 
             Mount_SD_Card();
-                    }
+        }
         public static void OpenForWriting()
         {
             string logFileName = "\\SD\\log_" + DateTime.Now.ToString();
@@ -67,7 +67,7 @@ namespace TEST
         }
         public static void Close()
         {
-                        _logState = LogState.Closed;
+            _logState = LogState.Closed;
 
             if (_writeHandle != null)
             {
