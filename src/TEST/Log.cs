@@ -88,10 +88,10 @@ namespace TEST
         {
             if (_logState == LogState.OpenForWriting)
             {
-                ulong t = (ulong)DateTime.Now.Ticks;
+                ulong ticks = (ulong)DateTime.Now.Ticks;
                 Tools.Fill(ref _buffer, 0, _buffer.Length, (byte)' ' );
 
-                              BitDiddle.InsertValueIntoArray(_buffer,  0, t);
+                              BitDiddle.InsertValueIntoArray(_buffer,  0, ticks);
                 PlatformVelocityController.    Serialize(ref _buffer, 16);
                           Bellows.             Serialize(ref _buffer, 256);
                           FSM.                 Serialize(ref _buffer, 384);
@@ -110,14 +110,14 @@ namespace TEST
                 _readHandle.Read(_buffer, 0, _buffer.Length);
                 _bytesRead += _buffer.Length;
 
-                Int64 t = BitDiddle.ToInt64(_buffer, 0);
-                DateTime x = new DateTime(t);
+                Int64 ticks = BitDiddle.ToInt64(_buffer, 0);
+                DateTime time = new DateTime(ticks);
 
                 PlatformVelocityController.Deserialize(_buffer, 16);
                           Bellows.Deserialize(_buffer, 256);
                           FSM.    Deserialize(_buffer, 384);
                 
-                _msg.AppendTabbedString(x.ToString());
+                _msg.AppendTabbedString(time.ToString());
                 _msg.Append(PlatformVelocityController.Stringify());
                 _msg.Append(Bellows.Stringify()); 
                 _msg.Append(FSM.Stringify());

@@ -95,9 +95,9 @@ namespace WIFI
 
             Shell.OnDisconnected += new ShellCore.ConnectionStateChange(Shell_OnDisconnected);              // Optional
 
-            Auth x = new Auth(Shell);                                                                       // Basic Authentication
+            Auth auth = new Auth(Shell);                                                                    // Basic Authentication
 
-            x.OnAuthorize += new Auth.IsAuthorized(Auth_OnAuthorize);                                       // Username/PW checking
+            auth.OnAuthorize += new Auth.IsAuthorized(Auth_OnAuthorize);                                    // Username/PW checking
 
             ShellCommands.Bind(Shell);                                                                      // Add the commands
 
