@@ -102,8 +102,7 @@ namespace TEST
 
         public static bool AtDesiredPosition()
         {
-            var retVal = _currentPositionIn_MM > _lowerPositionLimit && _currentPositionIn_MM < _upperPositionLimit;
-            return retVal;
+            return _currentPositionIn_MM > _lowerPositionLimit && _currentPositionIn_MM < _upperPositionLimit;
         }
 
         public static string Direction
